@@ -1,0 +1,3 @@
+namespace ModDownloader.Downloader {
+    public delegate void CompleteEventHandler();
+}

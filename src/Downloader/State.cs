@@ -1,0 +1,8 @@
+namespace ModDownloader.Downloader {
+    public enum State {
+        NotStarted,
+        Downloading,
+        Cancelled,
+        Complete
+    }
+}

@@ -1,0 +1,10 @@
+using System.ComponentModel;
+
+namespace ModDownloader.JSON {
+	public enum ModStatus {
+        [Description("Stopped")]
+        Stopped,
+        [Description("Downloading")]
+        Downloading
+    }
+}

@@ -1,0 +1,10 @@
+using System.ComponentModel;
+
+namespace ModDownloader.JSON {
+	public enum ModType {
+        [Description("Mod")]
+        Mod,
+        [Description("Map")]
+        Map
+    }
+}
