@@ -73,7 +73,7 @@ namespace ModDownloader.Tests {
                 File.WriteAllText(served, "changed\n");
 
                 Exception error = await Assert.ThrowsAsync<Exception>(() => StartTask(new Download(mod, Path.Combine(server.Folder, "@ModA"))));
-                Assert.StartsWith("Error downloading ", error.Message);
+                Assert.Equal("Error downloading mod.cpp", error.Message);
             }
         }
     }

@@ -52,9 +52,11 @@ namespace ModDownloader.Downloader {
                         System.Threading.Thread.Sleep(1000);
                     }
                 }
+                file.FileDownloadingEvent -= FileDownloadingEvent;
 
                 if (!got) {
-                    throw new Exception("Error downloading " + file);
+                    _client.Dispose();
+                    throw new Exception("Error downloading " + file.File);
                 }
 
                 _currentModFile = null;

@@ -104,8 +104,8 @@ namespace ModDownloader.Downloader {
             DateTime now = DateTime.Now;
             TimeSpan timeSpan = now - _lastUpdate;
 
-            if (timeSpan.Seconds > 0) {
-                _currentSpeed = (e.BytesReceived - _lastBytes) / timeSpan.Seconds;
+            if (timeSpan.TotalSeconds >= 1) {
+                _currentSpeed = (long)((e.BytesReceived - _lastBytes) / timeSpan.TotalSeconds);
                 _lastBytes = e.BytesReceived;
                 _lastUpdate = now;
             }

@@ -11,7 +11,7 @@ namespace ModDownloader.JSON {
 		public ObservableCollection<Mod> Mods;
 		
 		public static List<Mod> GetMods() {
-            string[] urls = { "http://first.modlist.example/api", "http://second.modlist.example/api"};
+            string[] urls = { "https://first.modlist.example/api", "https://second.modlist.example/api"};
             List<Mod> mods = new List<Mod>();
 
             foreach (string url in urls) {

@@ -2,7 +2,7 @@
 // second.modlist.example), which can't be had here. Serves, on 127.0.0.1 at the given port,
 // GET /api: the mod list of the given folder, one mod per subfolder, computed from the files
 // on disk at each request; and GET of each file's url: that file's bytes. Anything else: 404.
-// Usage: ModListServer.exe <port> <folder>
+// Usage: ModListServer.exe <port> <folder> [http|https] (https needs a certificate bound to the port).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,11 +17,12 @@ namespace ModDownloader.ModListServer {
         public static void Main(string[] args) {
             int port = int.Parse(args[0]);
             string root = Path.GetFullPath(args[1]);
+            string prefix = (args.Length > 2 ? args[2] : "http") + "://127.0.0.1:" + port + "/";
 
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add(prefix);
             listener.Start();
-            Console.WriteLine("Listening on http://127.0.0.1:" + port + "/, serving " + root);
+            Console.WriteLine("Listening on " + prefix + ", serving " + root);
 
             while (true) {
                 HttpListenerContext context = listener.GetContext();
