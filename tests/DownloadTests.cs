@@ -57,7 +57,7 @@ namespace ModDownloader.Tests {
 
                 Assert.Empty(download.Validate());
                 Assert.False(File.Exists(Path.Combine(path, "stray.pbo")));
-                Assert.Equal(new[] { 1, 2 }, downloaded.Select(e => e.FilesLeft));
+                Assert.Equal(new[] { 1, 2 }, downloaded.Select(e => e.FilesDone));
                 Assert.All(downloaded, e => Assert.Equal(2, e.FilesTotal));
                 Assert.Equal(5006, downloaded.Last().BytesTotal);
                 Assert.Equal(5006, downloaded.Last().BytesDone);

@@ -65,7 +65,7 @@ namespace ModDownloader.Downloader {
                     currentBytes += file.Size;
                     FileDownloadedEvent(new FileDownloadedEventArgs {
                         File = file,
-                        FilesLeft = fileCount,
+                        FilesDone = fileCount,
                         FilesTotal = Files.Count,
                         BytesDone = currentBytes,
                         BytesTotal = TotalSize,

@@ -73,7 +73,7 @@ namespace ModDownloader.JSON {
         }
 
         private void DownloadTask() {
-            int fileLeft = 0;
+            int filesDone = 0;
             int totalFiles = 0;
             long bytesDone = 0;
 
@@ -93,11 +93,11 @@ namespace ModDownloader.JSON {
 
             long bytesTotal = _download.TotalSize;
             _download.FileDownloadedEvent += eventArgs => {
-                fileLeft = eventArgs.FilesLeft;
+                filesDone = eventArgs.FilesDone;
                 totalFiles = eventArgs.FilesTotal;
                 bytesDone = eventArgs.BytesDone;
 
-                ProgressStatus = String.Format("Progress: {0} files out of {1} files ({2}/{3})", fileLeft, totalFiles, bytesDone.ToBytes(1), bytesTotal.ToBytes(1));
+                ProgressStatus = String.Format("Progress: {0} files out of {1} files ({2}/{3})", filesDone, totalFiles, bytesDone.ToBytes(1), bytesTotal.ToBytes(1));
                 try {
                     if (bytesDone > 0) {
                         ProgressValue = Convert.ToInt32(Convert.ToDouble(bytesDone) / Convert.ToDouble(bytesTotal) * 100);
@@ -105,7 +105,7 @@ namespace ModDownloader.JSON {
                 } catch {}
             };
             _download.FileDownloadingEvent += eventArgs => {
-                ProgressStatus = String.Format("Progress: {0} files out of {1} files ({2}/{3}) ({4}/s)", fileLeft, totalFiles, (bytesDone + eventArgs.BytesReceived).ToBytes(1), bytesTotal.ToBytes(1), eventArgs.Speed.ToBytes(1));
+                ProgressStatus = String.Format("Progress: {0} files out of {1} files ({2}/{3}) ({4}/s)", filesDone, totalFiles, (bytesDone + eventArgs.BytesReceived).ToBytes(1), bytesTotal.ToBytes(1), eventArgs.Speed.ToBytes(1));
                 try {
                     ProgressValue = Convert.ToInt32(Convert.ToDouble(bytesDone + eventArgs.BytesReceived) / Convert.ToDouble(bytesTotal) * 100);
                 } catch {}
