@@ -40,10 +40,10 @@ namespace ModDownloader.Downloader {
                 _currentModFile = file;
                 bool got = false;
                 int attempts = 0;
-                bool isRetry = false;
+                bool completed = false;
 
                 while (!got && (attempts < 6) && (_state != State.Cancelled)) {
-                    isRetry = file.Download(_client, _path, attempts > 0);
+                    completed = file.Download(_client, _path, attempts > 0);
                     attempts++;
 
                     if (file.IsValid(_path)) {
@@ -69,7 +69,7 @@ namespace ModDownloader.Downloader {
                         FilesTotal = Files.Count,
                         BytesDone = currentBytes,
                         BytesTotal = TotalSize,
-                        State = isRetry ? State.Complete : State.Cancelled
+                        State = completed ? State.Complete : State.Cancelled
                     });
                 }
             }
