@@ -25,10 +25,10 @@ namespace ModDownloader.Downloader {
         public long Size { get; set; }
 
         public string GetPath(string basepath) {
-            List<string> urlParts = new List<string> { basepath };
-            urlParts.AddRange(File.Split('\\', '/'));
+            List<string> pathParts = new List<string> { basepath };
+            pathParts.AddRange(File.Split('\\', '/'));
 
-            string path = System.IO.Path.Combine(urlParts.ToArray());
+            string path = System.IO.Path.Combine(pathParts.ToArray());
             if (!IsInside(basepath, path)) {
                 throw new InvalidDataException("Invalid file path: " + File);
             }
