@@ -100,18 +100,18 @@ namespace ModDownloader.JSON {
                 ProgressStatus = String.Format("Progress: {0} files out of {1} files ({2}/{3})", filesDone, totalFiles, bytesDone.ToBytes(1), bytesTotal.ToBytes(1));
                 try {
                     if (bytesDone > 0) {
-                        ProgressValue = Convert.ToInt32(Convert.ToDouble(bytesDone) / Convert.ToDouble(bytesTotal) * 100);
+                        ProgressValue = Convert.ToInt32(Convert.ToDouble(bytesDone) / bytesTotal * 100);
                     }
                 } catch {}
             };
             _download.FileDownloadingEvent += eventArgs => {
                 ProgressStatus = String.Format("Progress: {0} files out of {1} files ({2}/{3}) ({4}/s)", filesDone, totalFiles, (bytesDone + eventArgs.BytesReceived).ToBytes(1), bytesTotal.ToBytes(1), eventArgs.Speed.ToBytes(1));
                 try {
-                    ProgressValue = Convert.ToInt32(Convert.ToDouble(bytesDone + eventArgs.BytesReceived) / Convert.ToDouble(bytesTotal) * 100);
+                    ProgressValue = Convert.ToInt32(Convert.ToDouble(bytesDone + eventArgs.BytesReceived) / bytesTotal * 100);
                 } catch {}
             };
             _download.CompleteEvent += () => {
-                ModStatus = JSON.ModStatus.Stopped;
+                ModStatus = ModStatus.Stopped;
                 ProgressStatus = "";
                 ProgressValue = 0;
                 MessageBox.Show("Mod download complete", "Complete");
